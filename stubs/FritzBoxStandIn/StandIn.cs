@@ -29,10 +29,12 @@ namespace FritzBoxStandIn
             _listener.Start();
             Task.Run(() =>
             {
-                while (_listener.IsListening)
+                // GetContext throws once the listener is closed, which ends the loop.
+                while (true)
                 {
+                    var context = _listener.GetContext();
                     // A request that fails to be answered is logged, and the next one is served.
-                    try { Answer(_listener.GetContext()); }
+                    try { Answer(context); }
                     catch (Exception e) { Console.WriteLine(e.Message); }
                 }
             });
