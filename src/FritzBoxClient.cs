@@ -77,12 +77,12 @@ namespace PS.FritzBox.NetworkMonitor
             return await _cifClient.GetOnlineMonitorAsync(0);
         }
 
-        /// <summary>
-        /// Always goes through the PPP client, whatever the connection setting says.
-        /// </summary>
         public async Task ForceDisconnect()
         {
-            await _wanPPPClient.ForceTerminationAsync();
+            if (!_ipConnection)
+                await _wanPPPClient.ForceTerminationAsync();
+            else
+                await _wanIPClient.ForceTerminationAsync();
         }
     }
 }

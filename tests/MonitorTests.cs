@@ -81,7 +81,10 @@ namespace PS.FritzBox.NetworkMonitor.Tests
             {
                 var model = Start();
                 Pump(() => model.State == ConnectionStatus.Connected);
-                return new[] { model.ExternalIP, model.State.ToString(), model.MaxDownstream.ToString() };
+                var result = new[] { model.ExternalIP, model.State.ToString(), model.MaxDownstream.ToString() };
+                new FritzBoxClient().ForceDisconnect().Wait();
+                Pump(() => model.State == ConnectionStatus.Disconnected);
+                return result;
             }
         }
 
@@ -89,6 +92,7 @@ namespace PS.FritzBox.NetworkMonitor.Tests
         public void IPConnection()
         {
             string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            File.AppendAllText(_file, "wanpppconn1/Password=other\n");
             string ipConfig = _file + ".config";
             File.WriteAllText(ipConfig, File.ReadAllText(config).Replace("<appSettings>", "<appSettings><add key=\"UseWANIPConnection\" value=\"1\" />"));
             var domain = AppDomain.CreateDomain("IP", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(config), ConfigurationFile = ipConfig });

@@ -51,6 +51,11 @@ namespace PS.FritzBox.API.WANDevice.WANConnectionDevice
                 ConnectionStatus = (ConnectionStatus)Enum.Parse(typeof(ConnectionStatus), values["NewConnectionStatus"]),
             };
         }
+
+        public Task ForceTerminationAsync()
+        {
+            return InvokeAsync("ForceTermination");
+        }
     }
 
     public class WANPPPConnectionClient : WANConnectionClient
@@ -68,11 +73,6 @@ namespace PS.FritzBox.API.WANDevice.WANConnectionDevice
                 UpstreamMaxBitRate = uint.Parse(values["NewUpstreamMaxBitRate"]),
                 DownstreamMaxBitRate = uint.Parse(values["NewDownstreamMaxBitRate"]),
             };
-        }
-
-        public Task ForceTerminationAsync()
-        {
-            return InvokeAsync("ForceTermination");
         }
     }
 
