@@ -50,10 +50,8 @@ namespace PS.FritzBox.NetworkMonitor
             DispatcherTimer dispatcherTimer = new DispatcherTimer();
 
             //Fire immediately first time
-            Refresh().ConfigureAwait(true);
+            dispatcherTimer_Tick(dispatcherTimer, EventArgs.Empty);
 
-            // The first refresh runs unawaited and outside any try block, so a failure there does
-            // not set Error the way a tick does.
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, intervalSeconds);
             dispatcherTimer.Start();
@@ -77,6 +75,7 @@ namespace PS.FritzBox.NetworkMonitor
                 // timer restarts so later ticks retry.
                 this.Error = true;
                 this.ErrorText = exception.ToString();
+                this.Loading = false;
             }
 
             (sender as DispatcherTimer).Start();
@@ -166,8 +165,8 @@ namespace PS.FritzBox.NetworkMonitor
         public DelegateCommand ReconnectCommand => new DelegateCommand(() => ReconnectClick());
 
         /// <summary>
-        /// The steps run one after another, and an exception skips the rest, leaving Loading set to
-        /// true.
+        /// The steps run one after another, and an exception skips the rest; the tick's catch then
+        /// clears Loading.
         /// </summary>
         private async Task Refresh()
         {
