@@ -207,24 +207,10 @@ namespace PS.FritzBox.NetworkMonitor
         {
             var onlineMonitor = await _client.GetOnlineMonitorAsync();
             
-            var tempDown = new List<Keyvalue>();
+            var tempUp = new List<Keyvalue>();
             // The samples are reversed so that Key 0 holds the last one in the received order.
             // Keys run 0, 1, 2 and so on, in that reversed order.
             foreach (var entry in onlineMonitor.UpStream.Reverse())
-            {
-                tempDown.Add(new Keyvalue()
-                {
-                    Key = tempDown.Count,
-                    Value = (entry * 8) / 1024
-                } );
-            }
-
-            // A new list is assigned instead of filling the old one in place, so SetProperty sees
-            // a new reference and the bound chart redraws.
-            UploadList = tempDown;
-
-            var tempUp = new List<Keyvalue>();
-            foreach (var entry in onlineMonitor.DownStream.Reverse())
             {
                 tempUp.Add(new Keyvalue()
                 {
@@ -233,7 +219,21 @@ namespace PS.FritzBox.NetworkMonitor
                 } );
             }
 
-            DownloadList = tempUp;
+            // A new list is assigned instead of filling the old one in place, so SetProperty sees
+            // a new reference and the bound chart redraws.
+            UploadList = tempUp;
+
+            var tempDown = new List<Keyvalue>();
+            foreach (var entry in onlineMonitor.DownStream.Reverse())
+            {
+                tempDown.Add(new Keyvalue()
+                {
+                    Key = tempDown.Count,
+                    Value = (entry * 8) / 1024
+                } );
+            }
+
+            DownloadList = tempDown;
         }
 
         public async void ReconnectClick()
