@@ -184,8 +184,7 @@ namespace PS.FritzBox.NetworkMonitor
             // The day comes first, e.g. "05.03.2024 14:07:09".
             StartTime = info.StartTime.ToString("dd.MM.yyyy HH:mm:ss");
             SoftwareVersion = info.SoftwareVersion;
-            TimeSpan upTime = TimeSpan.FromSeconds(info.UpTime);
-            RunTime = upTime;
+            RunTime = TimeSpan.FromSeconds(info.UpTime);
         }
 
         private async Task RefreshByWANIPConnectionInfo()
